@@ -75,20 +75,8 @@ internal static class LobbyScreen
         foreach (var (t, c) in _colors) if (t.color != c) t.color = c;
         foreach (var (src, dst) in _glyphs) if (dst.text != src.text) dst.text = src.text;
 
-        // Inactive computers are included so screens are skinned before they are shown.
-        foreach (var o in UnityEngine.Object.FindObjectsByType(
-            Il2CppType.Of<PermissionsComputerInteractable>(),
-            FindObjectsInactive.Include, FindObjectsSortMode.None))
-        {
-            var pc = o.TryCast<PermissionsComputerInteractable>();
-            if (pc == null) continue;
-            var sc = Util.Child(pc.transform, "Screen");
-            var canvas = sc != null ? Util.Child(sc, "Canvas") : null;
-            // A canvas that already has the backdrop child is skipped, so each canvas is restyled
-            // once; a recreated canvas lacks it and gets restyled again.
-            if (canvas == null || Util.Child(canvas, BgName) != null) continue; // already ours
+        foreach (var canvas in Util.Unstyled<PermissionsComputerInteractable>(BgName))
             Restyle(canvas);
-        }
     }
 
     /// <summary>
