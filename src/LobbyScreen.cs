@@ -144,9 +144,8 @@ internal static class LobbyScreen
                 // Only images using the vanilla SquareFrame sprite are treated as buttons.
                 if (img.sprite == null || img.sprite.name != "SquareFrame") continue;
                 // A button whose parent is a text gets a glyph copy of that text.
-                var owned = img.transform.parent != null
+                var glyph = img.transform.parent != null
                     ? img.transform.parent.GetComponent<TMP_Text>() : null;
-                var glyph = owned;
 
                 var rt = img.rectTransform;
                 // Wider than 1.3 times its height counts as a wide button: 60x20 is wide (60 >
@@ -373,7 +372,7 @@ internal static class LobbyScreen
     /// </summary>
     private static RectTransform Bar(Transform parent, string name,
         float x, float y, float w, float h, float refPpu)
-        => (RectTransform)Pic(parent, name, "order_waiting", x, y, w, h, true, refPpu).rectTransform;
+        => Pic(parent, name, "order_waiting", x, y, w, h, true, refPpu).rectTransform;
 
     private static Image Pic(Transform parent, string name, string sprite,
         float x, float y, float w, float h, bool sliced, float refPpu)
