@@ -118,8 +118,8 @@ internal static class LobbyScreen
         var wh = bgW * 200f / 992f * 0.5f;
         // Band height is the canvas width times 200/992, halved: 193 * 200 / 992 * 0.5 is about
         // 19.5 units, centered that far above the bottom edge.
-        var wo = Pic(bg, "Waves", "wave_wide", 0, botY + wh / 2f, bgW, wh, false, refPpu);
-        wo.preserveAspect = false; // stretch to the full canvas width
+        var waves = Pic(bg, "Waves", "wave_wide", 0, botY + wh / 2f, bgW, wh, false, refPpu);
+        waves.preserveAspect = false; // stretch to the full canvas width
         // one water slide in the bottom right corner
         float slH = 36f, slW = slH * 516f / 390f;
         // Slide width is 36 * 516 / 390, about 47.6; the slide is placed flush with the right and
@@ -187,15 +187,15 @@ internal static class LobbyScreen
                     // A trimmed text longer than one character that starts with a letter counts as
                     // a word: "Kick" gets 0.8 of the label size and plain color, while "X" gets
                     // 0.75 and the Glyph color.
-                    var rank = glyph.text != null && glyph.text.Trim().Length > 1
+                    var word = glyph.text != null && glyph.text.Trim().Length > 1
                         && char.IsLetter(glyph.text.Trim()[0]); // a word rather than a symbol
                     dst.enableAutoSizing = true;
-                    dst.fontSizeMax = glyph.fontSize * (rank ? 0.8f : 0.75f);
+                    dst.fontSizeMax = glyph.fontSize * (word ? 0.8f : 0.75f);
                     dst.fontSizeMin = 4f;
                     dst.alignment = TextAlignmentOptions.Center;
                     dst.enableWordWrapping = false;
                     dst.raycastTarget = false; // clicks pass to the button
-                    dst.color = rank ? TicketScreen.Plain : Glyph;
+                    dst.color = word ? TicketScreen.Plain : Glyph;
                     dst.fontStyle = FontStyles.Bold;
                     // Hiding the vanilla label also records its transparent color, so Tick keeps
                     // it hidden.
