@@ -221,7 +221,7 @@ internal static class LobbyScreen
                 Hide(t);
                 // Box art placed first among the checkbox's children, so the checkmark draws over
                 // it.
-                Pic(t.transform, "PCSkin Box", "checkbox_empty", 0, 0, 22, 22, false, refPpu).transform.SetAsFirstSibling();
+                Pic(t.transform, "PCSkin Box", "checkbox_empty", 0, 0, BoxSize, BoxSize, false, refPpu).transform.SetAsFirstSibling();
                 var check = Util.Child(t.transform, "Checkmark_01");
                 var ci = check != null ? check.GetComponent<Image>() : null;
                 var cart = TicketScreen.Spr("checkbox_checked");
@@ -230,7 +230,7 @@ internal static class LobbyScreen
                     ci.sprite = cart;
                     ci.color = Color.white;
                     ci.preserveAspect = true;
-                    ci.rectTransform.sizeDelta = new Vector2(22f, 22f);
+                    ci.rectTransform.sizeDelta = new Vector2(BoxSize, BoxSize);
                 }
                 // choose the row node: if the box's parent is a label, the row is that label's
                 // parent; otherwise look for an "AllowPVPLabel" sibling
