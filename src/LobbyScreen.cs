@@ -117,13 +117,13 @@ internal static class LobbyScreen
         // wave band along the bottom edge
         var wh = bgW * 200f / 992f * 0.5f;
         // Band height is the canvas width times 200/992, halved: 193 * 200 / 992 * 0.5 is about
-        // 19.5 units, centered that far above the bottom edge.
+        // 19.5 units, resting on the bottom edge.
         var waves = Pic(bg, "Waves", "wave_wide", 0, botY + wh / 2f, bgW, wh, false, refPpu);
         waves.preserveAspect = false; // stretch to the full canvas width
         // one water slide in the bottom right corner
         float slH = 36f, slW = slH * 516f / 390f;
-        // Slide width is 36 * 516 / 390, about 47.6; the slide is placed flush with the right and
-        // bottom edges.
+        // Slide width is 36 * 516 / 390, about 47.6; the slide is placed flush with the right edge,
+        // 1 unit above the bottom.
         Pic(bg, "Slide", "water_slide", wx1 - slW / 2f, botY + slH / 2f + 1f, slW, slH, false, refPpu);
 
         // 2. frame bars behind the two page headers (first sibling: drawn under the page)
