@@ -8,8 +8,6 @@
  */
 using System;
 using System.Collections.Generic;
-using BepInEx.Logging;
-using Il2CppInterop.Runtime;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
